@@ -1,0 +1,7 @@
+namespace APIUtils.Constants;
+
+public static class BooleanChar
+{
+    public const string True = "S";
+    public const string False = "N";
+}

@@ -1,0 +1,6 @@
+namespace APIUtils.Constants;
+
+public static class RequestParamNames
+{
+    public const string XAuthToken = "X-AUTH-TOKEN";
+}

@@ -1,0 +1,87 @@
+using System.Text;
+
+namespace APIUtils.CryptoUtils;
+
+public class Crypto
+{
+    // Delimitador para separar os campos dentro do texto
+    private const string Delimiter = "|";
+
+    /* Método para criptografar de forma complexa uma string */
+    public static string Encrypt(string input)
+    {
+        // Converter para Base64
+        var inicio = DateTime.UtcNow;
+        var dto = new DateTimeOffset(inicio);
+        long timestampSeconds = dto.ToUnixTimeSeconds();
+        var inputTimestampInit = Convert.ToBase64String(Encoding.UTF8.GetBytes(timestampSeconds.ToString()));
+        var encodedDelimiter = Convert.ToBase64String(Encoding.UTF8.GetBytes(Delimiter));
+
+        string base64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(input));
+
+        // Quebrar em blocos de 4 caracteres
+        var blocos = base64.Select((c, i) => i % 4 == 0 ? base64.Substring(i, Math.Min(4, base64.Length - i)) : null)
+            .Where(w => w != null).ToArray();
+
+        var blocosSorted = new List<string?>();
+        blocosSorted.AddRange(blocos.Skip(1));
+        blocosSorted.AddRange(blocos.Take(1));
+        var blocosArray = blocosSorted.ToArray();
+
+        inicio = DateTime.UtcNow;
+        dto = new DateTimeOffset(inicio);
+        timestampSeconds = dto.ToUnixTimeSeconds();
+        var inputTimestampEnd = Convert.ToBase64String(Encoding.UTF8.GetBytes(timestampSeconds.ToString()));
+        
+        string final = $"{inputTimestampInit}{encodedDelimiter}{String.Join(encodedDelimiter, blocosArray)}{encodedDelimiter}{inputTimestampEnd}";
+
+        return Convert.ToBase64String(Encoding.UTF8.GetBytes(final));
+    }
+
+    /* Método para descriptografar uma string */
+    public static string Decrypt(string encrypted)
+    {
+        var encodedDelimiter = Convert.ToBase64String(Encoding.UTF8.GetBytes(Delimiter));
+
+        encrypted = Encoding.UTF8.GetString(Convert.FromBase64String(encrypted));
+
+        // Dividir o texto descriptografado usando o delimitador codificado
+        string[] partes = encrypted.Split(encodedDelimiter, StringSplitOptions.RemoveEmptyEntries);
+
+        if (partes.Length < 3)
+        {
+            throw new Exception("Formato inválido [1]!");
+        }
+
+        // Validar timestamp inicial
+        var timestampInit = partes[0];
+        var inicio =
+            DateTimeOffset.FromUnixTimeSeconds(long.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(
+                timestampInit)))).UtcDateTime;
+
+        // Validar timestamp final
+        var timestampEnd = partes[^1];
+        var fim = DateTimeOffset.FromUnixTimeSeconds(
+            long.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(timestampEnd)))).UtcDateTime;
+        if (inicio > fim)
+        {
+            throw new Exception("Formato inválido [2]!");
+        }
+
+        // Restaurar a ordem original
+        // Obtém todos os blocos sem timestamps
+        string[] blocosOriginal = partes.Skip(1).Take(partes.Length - 2).ToArray();
+        
+        List<string> blocosEmbaralhados = new List<string>();
+        blocosEmbaralhados.AddRange(blocosOriginal.Skip(blocosOriginal.Length-1));
+        blocosEmbaralhados.AddRange(blocosOriginal.Take(blocosOriginal.Length-1));
+        
+        var blocosEmbaralhadoArray = blocosEmbaralhados.ToArray();
+        
+        // Juntar os blocos
+        string base64 = String.Join("", blocosEmbaralhadoArray);
+
+        // Converter de Base64 para texto original
+        return Encoding.UTF8.GetString(Convert.FromBase64String(base64));
+    }
+}

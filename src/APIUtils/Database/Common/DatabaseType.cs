@@ -1,0 +1,10 @@
+namespace APIUtils.Database.Common;
+
+public enum DatabaseType
+{
+    Invalid,
+    SqlServer,
+    Oracle,
+    Odbc,
+    MaxDb
+}

@@ -1,0 +1,6 @@
+namespace APIUtils.Database.Smart.Model;
+
+public static class GrwStatus
+{
+    public const string Active = "A";
+}

@@ -1,0 +1,7 @@
+namespace APIUtils.Database.Smart.Model;
+
+public static class UserStatus
+{
+    public const string Active = "A";
+    public const string Inactive = "I";
+}

@@ -1,0 +1,42 @@
+using System;
+using System.IO;
+using java.net;
+using java.lang;
+using java.sql;
+using java.util;
+using Driver = java.sql.Driver;
+
+namespace APIUtils.Database.Smart.Repository.MaxDb
+{
+    public class MaxDbJdbcConnectionFactory
+    {
+        public Connection Create()
+        {
+            string jarPath = Path.Combine(AppContext.BaseDirectory, "Drivers", "sapdbc.jar");
+            string jarUrl = "file:" + jarPath;
+
+            var jarUri = new URL(jarUrl);
+            var loader = new URLClassLoader(new[] { jarUri });
+            Thread.currentThread().setContextClassLoader(loader);
+
+            // 2) force-load the driver class from that loader
+            Class driverClass = Class.forName(
+                "com.sap.dbtech.jdbc.DriverSapDB",
+                true,
+                loader
+            );
+
+            // 3) register it with DriverManager
+            var driverInstance = (Driver)driverClass
+                .getDeclaredConstructor()
+                .newInstance();
+
+            DriverManager.registerDriver(new Drivers.DriverShim(driverInstance));
+
+            var props = new Properties();
+            props.setProperty("user", "");
+            props.setProperty("password", "");
+            return DriverManager.getConnection("jdbc:sapdb://host/base", props);
+        }
+    }
+}

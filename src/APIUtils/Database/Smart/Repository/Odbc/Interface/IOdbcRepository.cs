@@ -1,0 +1,6 @@
+namespace APIUtils.Database.Smart.Repository.Odbc.Interface;
+
+public interface IOdbcRepository
+{
+    string GetColunasSelect();
+}

@@ -1,0 +1,6 @@
+namespace APIUtils.Email;
+
+public interface IEmailService
+{
+    void SendEmail(string subject, string body);
+}

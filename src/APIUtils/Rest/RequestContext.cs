@@ -1,0 +1,29 @@
+using System.Net;
+using Microsoft.AspNetCore.Http;
+
+namespace APIUtils.Rest;
+
+    public class RequestContext {
+
+        public RequestContext(IHttpContextAccessor contextAccessor) {
+            XAuthToken = (string) contextAccessor.HttpContext!.Request.Headers["X-AUTH-TOKEN"]!;
+            IpAddress  = GetClientIpAddress(contextAccessor.HttpContext)!;
+            Integracao = (string) contextAccessor.HttpContext!.Request.Headers["INTEGRACAO"]!;
+        }
+
+        public string XAuthToken { get; private set; }
+
+        public string IpAddress { get; private set; }
+
+        public string Integracao { get; private set; }
+
+        private static string? GetClientIpAddress(HttpContext httpContext) {
+
+            IPAddress? ip = httpContext.Connection.RemoteIpAddress;
+            if (ip != null) {
+                ip = ip.MapToIPv4();
+            }
+
+            return ip?.ToString() ?? null;
+        }
+    }

@@ -1,0 +1,6 @@
+namespace APIUtils.Database.Smart.Repository;
+
+public interface ICfgRepository
+{
+    public Task<bool> Get();
+}

@@ -1,0 +1,7 @@
+using APIUtils.Database.Smart.Context.SqlServerOracle;
+using APIUtils.Database.Smart.Model;
+using APIUtils.Database.Smart.Repository.SqlServerOracle.Interface;
+
+namespace APIUtils.Database.Smart.Repository.SqlServerOracle;
+
+public class LwlSqlServerOracleRepository(SmartDbContext db) : RepositorySmartDbContext<Lwl>(db), ILwlSqlServerOracleRepository;

@@ -1,0 +1,10 @@
+namespace APIUtils.Exceptions;
+
+/// <summary>
+/// Exceção para quando o token de acesso não é fornecido numa API *REST*.
+/// </summary>
+public class XAuthTokenNotProvidedException : Exception
+{
+    public XAuthTokenNotProvidedException() :
+        base(string.Format(Resource.XAuthTokenNotProvided, "X-AUTH-TOKEN")) { }
+}
