@@ -17,6 +17,19 @@ public class RequestLoggerInfo
 
     public class Request
     {
+        public Request(HttpContext context,
+            string? headers,
+            string? requestBody,
+            ILogger<RequestLoggerMiddlewareBase> logger)
+        {
+            Ip = context.Connection.RemoteIpAddress?.ToString();
+            Path = context.Request.Path;
+            Method = context.Request.Method;
+            Headers = ValueOrNullIfEmptyOrWhitespace(headers);
+            RequestBody = ValueOrNullIfEmptyOrWhitespace(requestBody);
+            QueryString = ValueOrNullIfEmptyOrWhitespace(context.Request.QueryString.Value);
+            Logger = logger;
+        }
         public string? Ip { get; private set; }
         public string Path { get; private set; }
         public string Method { get; private set; }

@@ -1,4 +1,3 @@
-using APIUtils.Database.Context;
 using APIUtils.Database.Smart.Model;
 using APIUtils.Database.Smart.Repository.Odbc.Interface;
 

@@ -1,5 +1,4 @@
 using APIUtils.Database.Common;
-using APIUtils.Database.Context;
 using APIUtils.Database.Smart.Model;
 using APIUtils.Database.Smart.Repository.Odbc.Interface;
 using APIUtils.Exceptions;

@@ -1,9 +1,7 @@
-using APIUtils.Database.Context;
 using APIUtils.Database.Smart.Context.SqlServerOracle;
 using APIUtils.Database.Smart.Model;
 using APIUtils.Database.Smart.Repository.SqlServerOracle.Interface;
 using APIUtils.Exceptions;
-using APIUtils.Login;
 using APIUtils.Tenants.Interface;
 using Microsoft.EntityFrameworkCore;
 

@@ -1,0 +1,7 @@
+using APIUtils.Database.Smart.Repository.Interface;
+
+namespace APIUtils.Database.Smart.Repository.Odbc.Interface;
+
+public interface ILoginOdbcRepository : ILoginRepository
+{
+}
