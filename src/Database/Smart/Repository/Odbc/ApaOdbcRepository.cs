@@ -47,7 +47,8 @@ public class ApaOdbcRepository(TransactionContextOdbc ctx) :
                     FROM APA
                    WHERE APA_VERSAO = '{versao}'
                      AND APA_NOME = '{api}'
-                     AND APA_COMANDO = '{nomeComando}'";
+                     AND APA_COMANDO = '{nomeComando}'
+                     AND APA_STATUS = 'OK'";
 
         var result = await QueryAsync<Aps>(sql);
 

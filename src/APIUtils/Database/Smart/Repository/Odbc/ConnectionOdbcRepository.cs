@@ -211,7 +211,7 @@ public class ConnectionOdbcRepository : IConnectionOdbcRepository
         }
         catch
         {
-            _context.Transaction.Rollback();
+            _context.Rollback();
             throw;
         }
     }

@@ -42,5 +42,6 @@ public class TransactionContextOdbc : IDisposable
     public void Rollback()
     {
         Transaction.Rollback();
+        Transaction = Connection.BeginTransaction();
     }
 }

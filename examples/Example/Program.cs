@@ -1,0 +1,4 @@
+using Example;
+
+var app = new ExemploSetup(args).ConfigureAndBuildApplication();
+app.Run();
