@@ -106,3 +106,19 @@ public static class Banco
         return linhas;
     }
 }
+
+/// <summary>
+/// As mensagens que o stand-in do SMTP (stubs/smtp) gravou na sua pasta.
+/// </summary>
+public static class Correio
+{
+    private static readonly string Pasta = Environment.GetEnvironmentVariable("SMTP_MAILDIR") ?? "/var/tmp/apiutils-smtp";
+
+    public static async Task<List<JsonObject>> Recebidas(Func<Task> acao)
+    {
+        var antes = Directory.GetFiles(Pasta, "*.json").ToHashSet();
+        await acao();
+        return Directory.GetFiles(Pasta, "*.json").Where(f => !antes.Contains(f)).Order()
+            .Select(f => JsonNode.Parse(File.ReadAllText(f))!.AsObject()).ToList();
+    }
+}

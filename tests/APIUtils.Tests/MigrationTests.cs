@@ -25,13 +25,15 @@ public class MigrationTests
         try
         {
             Scripts("INSERT INTO TABELA_INEXISTENTE (ID) VALUES (2)");
-            await Inicia(banco);
+            var alerta = Assert.Single(await Correio.Recebidas(() => Inicia(banco)));
 
             Assert.Equal(["1.0.0"], Banco.Linhas(banco, "SELECT APS_VERSAO FROM APS ORDER BY APS_ID"));
             var apa = Banco.Linhas(banco, "SELECT APA_VERSAO, APA_COMANDO, APA_STATUS FROM APA ORDER BY APA_ID");
             Assert.Equal(["1.0.5|001_TABELA.sql|OK", "1.0.5|002_INSERE.sql|Erro"], apa);
             Assert.Contains("TABELA_INEXISTENTE", Banco.Linhas(banco, "SELECT APA_ERRO FROM APA WHERE APA_STATUS = 'Erro'")[0]);
             Assert.Empty(Banco.Linhas(banco, "SELECT ID FROM MIGRACAO"));
+            Assert.Equal("Erro DbSync - API Exemplo", alerta["subject"]!.GetValue<string>());
+            Assert.Contains("002_INSERE.sql da versão 1.0.5", alerta["body"]!.GetValue<string>());
 
             Scripts("INSERT INTO MIGRACAO (ID) VALUES (2)");
             await Inicia(banco);
