@@ -50,7 +50,7 @@ namespace APIUtils.ExtensionMethods
                 throw new ArgumentException($"Type '{dbContextClassName}' is not a valid DbContext.");
             }
 
-            var methodAddDbContext = typeof(EntityFrameworkServiceCollectionExtensions).GetMethod("AddDbContext", new[] { typeof(IServiceCollection), typeof(Action<DbContextOptionsBuilder>) })
+            var methodAddDbContext = typeof(EntityFrameworkServiceCollectionExtensions).GetMethod("AddDbContext", 1, new[] { typeof(IServiceCollection), typeof(Action<DbContextOptionsBuilder>), typeof(ServiceLifetime), typeof(ServiceLifetime) })
                 ?? throw new InvalidOperationException("AddDbContext method not found.");
 
             // Método genérico AddDbContext através do nome do tipo
@@ -58,7 +58,7 @@ namespace APIUtils.ExtensionMethods
 
             // Invoca o método genérico - execução do método AddDbContext
             // null = método estático (método de extensão); services e optionsAction = parâmetros do método AddDbContext
-            genericMethod.Invoke(null, [services, optionsAction]);
+            genericMethod.Invoke(null, [services, optionsAction, ServiceLifetime.Scoped, ServiceLifetime.Scoped]);
         }
     }
 }
