@@ -29,6 +29,7 @@ FLUSH PRIVILEGES;
 SQL
 mariadb -uroot smart < "$here/smart.sql"
 
+touch "$(odbcinst -j | sed -nE "s/^SYSTEM DATA SOURCES: //p")"
 driver=$(odbcinst -q -d | grep -i mariadb | head -n1 | tr -d '[]')
 for dsn in smart base; do
   odbcinst -u -s -l -n "$dsn" >/dev/null 2>&1 || true
