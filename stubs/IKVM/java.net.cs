@@ -7,8 +7,6 @@ namespace java.net;
 public sealed class URL(string spec)
 {
     public string getPath() => spec.StartsWith("file:", StringComparison.OrdinalIgnoreCase) ? spec[5..] : spec;
-
-    public override string ToString() => spec;
 }
 
 public class URLClassLoader(URL[] urls) : java.lang.ClassLoader
