@@ -8,7 +8,7 @@ public class BaseModel
 
     public System.Text.Json.JsonDocument ToJsonDocument()
     {
-        string jsonString = JsonSerializer.Serialize(this, JsonOptions);
+        string jsonString = JsonSerializer.Serialize(this, GetType(), JsonOptions);
         return JsonDocument.Parse(jsonString);
     }
 

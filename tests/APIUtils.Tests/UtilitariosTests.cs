@@ -63,6 +63,9 @@ public class UtilitariosTests
         Assert.StartsWith("System.InvalidOperationException: erro interno", linhas[4]);
         Assert.Equal(["{\"a\":1}", "{\"B\":2}", "null"], linhas[^4..^1]);
         Assert.EndsWith(new string('=', 80), linhas[^1]);
+
+        new FileLogger("").Print("sem arquivo");
+        new FileLogger(" ", "x.log").Print(new Exception("sem arquivo"));
     }
 
     [Fact]
@@ -146,5 +149,10 @@ public class UtilitariosTests
         }, cliente.ToDictionary());
         Assert.Equal(["Nome", "Principal", "Itens"], cliente.ToDictionary(false).Keys);
         Assert.Same(cliente.Principal, cliente.ToDictionary(false)["Principal"]);
+
+        using var json = cliente.ToJsonDocument();
+        Assert.Equal(("Ana", "caneta", 4), (json.RootElement.GetProperty("nome").GetString(),
+            json.RootElement.GetProperty("principal").GetProperty("nome").GetString(),
+            json.RootElement.GetProperty("itens")[1].GetProperty("quantidade").GetInt32()));
     }
 }

@@ -91,7 +91,7 @@ public class FileLogger
 
     private void Append(IEnumerable<string> lines)
     {
-        if (_filePath == null)
+        if (string.IsNullOrEmpty(_filePath))
             return;
 
         lock (_fileLock)

@@ -17,7 +17,7 @@ namespace APIUtils.Database.Smart.Repository.MaxDb
 
             var jarUri = new URL(jarUrl);
             var loader = new URLClassLoader(new[] { jarUri });
-            Thread.currentThread().setContextClassLoader(loader);
+            java.lang.Thread.currentThread().setContextClassLoader(loader);
 
             // 2) force-load the driver class from that loader
             Class driverClass = Class.forName(
