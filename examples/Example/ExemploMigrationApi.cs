@@ -4,8 +4,6 @@ namespace Example;
 
 public class ExemploMigrationApi(ILogger<ExemploMigrationApi> logger) : IMigrationApi
 {
-    private IServiceScope? _scope;
-
     public string GetApi() => ExemploSetup.ApiName;
 
     public string GetVersion() => ExemploSetup.ApiVersion;
@@ -30,6 +28,5 @@ public class ExemploMigrationApi(ILogger<ExemploMigrationApi> logger) : IMigrati
 
     public void SetScope(IServiceScope scope)
     {
-        _scope = scope;
     }
 }
