@@ -21,10 +21,10 @@ public class CntMaxDbRepository : ConnectionMaxDbRepository, ICntMaxDbRepository
     {
         var settings = new DatabaseSettings();
 
-        if (settings.DatabaseType != DatabaseType.MaxDB)
+        if (settings.DatabaseType != DatabaseType.MaxDb)
             return 0;
         
-        using var conexao = new OdbcConnection(settings.ConnectionString);
+        using var conexao = new OdbcConnection(settings.ReadDbConnection());
 
         await conexao.OpenAsync();
 

@@ -12,10 +12,10 @@ public class TransactionContextMaxDb : IDisposable
     {
         var settings = new DatabaseSettings();
 
-        if (settings.DatabaseType != DatabaseType.MaxDB)
+        if (settings.DatabaseType != DatabaseType.MaxDb)
             return;
         
-        Connection = new OdbcConnection(settings.ConnectionString);
+        Connection = new OdbcConnection(settings.ReadDbConnection());
         
         Connection.Open();
         
