@@ -44,9 +44,9 @@ public class BaseModel
         var properties = GetAllPublicInstanceProperties(entity);
         foreach (var prop in properties)
         {
-            if (prop.PropertyType.IsArray)
+            if (prop.PropertyType != typeof(string) && typeof(System.Collections.IEnumerable).IsAssignableFrom(prop.PropertyType))
             {
-                object?[]? array = (object[]?)prop.GetValue(entity);
+                object?[]? array = ((System.Collections.IEnumerable?)prop.GetValue(entity))?.Cast<object?>().ToArray();
                 if (array != null)
                 {
                     for (int i = 0; i < array.Length; i++)
@@ -58,6 +58,13 @@ public class BaseModel
                         else
                         {
                             fullPropName = $"{prop.Name}{i + 1}";
+                        }
+
+                        // Elemento simples: como uma propriedade simples de nome {prop.Name}{i + 1}
+                        if (array[i] != null && !(array[i]!.GetType().IsClass && !array[i]!.GetType().IsSealed))
+                        {
+                            dict.Add(string.IsNullOrWhiteSpace(prefix) ? $"{prop.ReflectedType!.Name}.{fullPropName}" : fullPropName, array[i]!);
+                            continue;
                         }
 
                         var elementDict = ToComplexDictionary(array[i], fullPropName);

@@ -30,6 +30,9 @@ public class UtilitariosTests
         public string Nome { get; set; } = "";
         public Item Principal { get; set; } = new();
         public Item[] Itens { get; set; } = [];
+        public List<Item> Extras { get; set; } = [];
+        public int[] Codigos { get; set; } = [];
+        public string[] Telefones { get; set; } = [];
     }
 
     [Fact]
@@ -139,15 +142,18 @@ public class UtilitariosTests
         var cliente = new Cliente
         {
             Nome = "Ana", Principal = new Item { Nome = "caneta", Quantidade = 2 },
-            Itens = [new Item { Nome = "lápis", Quantidade = 3 }, new Item { Nome = "papel", Quantidade = 4 }]
+            Itens = [new Item { Nome = "lápis", Quantidade = 3 }, new Item { Nome = "papel", Quantidade = 4 }],
+            Extras = [new Item { Nome = "clipe", Quantidade = 5 }], Codigos = [7, 8], Telefones = ["3333-4444"]
         };
 
         Assert.Equal(new Dictionary<string, object>
         {
             ["Cliente.Nome"] = "Ana", ["Principal.Nome"] = "caneta", ["Principal.Quantidade"] = 2,
-            ["Itens1.Nome"] = "lápis", ["Itens1.Quantidade"] = 3, ["Itens2.Nome"] = "papel", ["Itens2.Quantidade"] = 4
+            ["Itens1.Nome"] = "lápis", ["Itens1.Quantidade"] = 3, ["Itens2.Nome"] = "papel", ["Itens2.Quantidade"] = 4,
+            ["Extras1.Nome"] = "clipe", ["Extras1.Quantidade"] = 5, ["Cliente.Codigos1"] = 7, ["Cliente.Codigos2"] = 8,
+            ["Cliente.Telefones1"] = "3333-4444"
         }, cliente.ToDictionary());
-        Assert.Equal(["Nome", "Principal", "Itens"], cliente.ToDictionary(false).Keys);
+        Assert.Equal(["Nome", "Principal", "Itens", "Extras", "Codigos", "Telefones"], cliente.ToDictionary(false).Keys);
         Assert.Same(cliente.Principal, cliente.ToDictionary(false)["Principal"]);
 
         using var json = cliente.ToJsonDocument();
