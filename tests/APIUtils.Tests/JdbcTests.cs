@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Text.Json.Nodes;
 
 namespace APIUtils.Tests;
@@ -45,5 +46,8 @@ public class JdbcTests
         Assert.Contains("2|Exemplo|1.1.0", porJdbc);
         Assert.Contains("aps|2", porJdbc);
         Assert.Equal(porOdbc, porJdbc);
+        // Um só registro do driver, por mais conexões que se abram
+        Assert.Single((List<java.sql.Driver>)typeof(java.sql.DriverManager)
+            .GetField("Drivers", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!);
     }
 }

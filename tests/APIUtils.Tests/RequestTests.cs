@@ -1,3 +1,9 @@
+using APIUtils.Logging;
+using Example;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+
 namespace APIUtils.Tests;
 
 /// <summary>
@@ -55,6 +61,14 @@ public class RequestTests
 
         Assert.Equal(2, Banco.Linhas(banco, "SELECT NWA_ID FROM NWA").Count);
         Assert.Single(Banco.Linhas(banco, "SELECT LWL_ID FROM LWL"));
+
+        // Falha adiante: o corpo original da resposta volta ao contexto, para quem escreve depois
+        var original = new MemoryStream();
+        var contexto = new DefaultHttpContext { Request = { Path = "/api/exemplo/falha" }, Response = { Body = original } };
+        var registrador = new ExemploRequestLogger(_ => throw new InvalidOperationException("falha"),
+            NullLogger<RequestLoggerMiddlewareBase>.Instance, api.App.Services.GetRequiredService<IServiceScopeFactory>());
+        await Assert.ThrowsAsync<InvalidOperationException>(() => registrador.InvokeAsync(contexto));
+        Assert.Same(original, contexto.Response.Body);
     }
 
     [Fact]

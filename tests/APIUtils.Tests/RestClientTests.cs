@@ -31,6 +31,7 @@ public class RestClientTests
             ? Results.Bytes("%PDF-1.4"u8.ToArray(), "application/pdf")
             : Results.Json(new { tipo }));
         app.MapGet("/falta", () => Results.NotFound());
+        app.MapGet("/erro", () => Results.Text("<html>Erro interno</html>", "text/html", statusCode: 500));
         app.Map("/eco/{**resto}", async (HttpRequest r) => Results.Json(new Eco(r.Method, r.Path + r.QueryString,
             r.Headers["X-Teste"].FirstOrDefault(),
             r.ContentLength > 0 ? await JsonNode.ParseAsync(r.Body) : null)));
@@ -66,6 +67,8 @@ public class RestClientTests
         Assert.Null(await cliente.Get<Eco>("/falta"));
         Assert.Equal(HttpStatusCode.NotFound, cliente.StatusCode);
         Assert.True(cliente.NotSuccess);
+        Assert.Null(await cliente.Get<Eco>("/erro"));
+        Assert.Equal(HttpStatusCode.InternalServerError, cliente.StatusCode);
     }
 
     [Fact]

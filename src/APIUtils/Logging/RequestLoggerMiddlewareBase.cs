@@ -36,6 +36,7 @@ public abstract class RequestLoggerMiddlewareBase
             return;
         }
         using var responseBodyStream = new MemoryStream();
+        var originalBodyStream = context.Response.Body;
 
         try
         {
@@ -57,7 +58,6 @@ public abstract class RequestLoggerMiddlewareBase
                 request.Headers.Select(h => $"{h.Key}: {h.Value}"));
 
             // Response
-            var originalBodyStream = context.Response.Body;
             context.Response.Body = responseBodyStream;
 
             var finalRequestBody = string.IsNullOrWhiteSpace(requestBody) ? null : requestBody;
@@ -100,6 +100,7 @@ public abstract class RequestLoggerMiddlewareBase
         }
         finally
         {
+            context.Response.Body = originalBodyStream;
             responseBodyStream?.Dispose();
         }
     }

@@ -264,6 +264,10 @@ namespace APIUtils.Rest;
                 return default;
             }
 
-            return await response.Content.ReadFromJsonAsync<T?>();
+            try {
+                return await response.Content.ReadFromJsonAsync<T?>();
+            } catch (JsonException) when (!response.IsSuccessStatusCode) {
+                return default;
+            }
         }
     }

@@ -10,28 +10,40 @@ namespace APIUtils.Database.Smart.Repository.MaxDb
 {
     public class MaxDbJdbcConnectionFactory
     {
+        // 1) load and register the driver once per process
+        private static readonly object DriverLock = new();
+        private static URLClassLoader? classLoader;
+
         public Connection Create()
         {
-            string jarPath = Path.Combine(AppContext.BaseDirectory, "Drivers", "sapdbc.jar");
-            string jarUrl = "file:" + jarPath;
+            lock (DriverLock)
+            {
+                if (classLoader == null)
+                {
+                    string jarPath = Path.Combine(AppContext.BaseDirectory, "Drivers", "sapdbc.jar");
+                    string jarUrl = "file:" + jarPath;
 
-            var jarUri = new URL(jarUrl);
-            var loader = new URLClassLoader(new[] { jarUri });
-            java.lang.Thread.currentThread().setContextClassLoader(loader);
+                    var jarUri = new URL(jarUrl);
+                    var loader = new URLClassLoader(new[] { jarUri });
+                    java.lang.Thread.currentThread().setContextClassLoader(loader);
 
-            // 2) force-load the driver class from that loader
-            Class driverClass = Class.forName(
-                "com.sap.dbtech.jdbc.DriverSapDB",
-                true,
-                loader
-            );
+                    // 2) force-load the driver class from that loader
+                    Class driverClass = Class.forName(
+                        "com.sap.dbtech.jdbc.DriverSapDB",
+                        true,
+                        loader
+                    );
 
-            // 3) register it with DriverManager
-            var driverInstance = (Driver)driverClass
-                .getDeclaredConstructor()
-                .newInstance();
+                    // 3) register it with DriverManager
+                    var driverInstance = (Driver)driverClass
+                        .getDeclaredConstructor()
+                        .newInstance();
 
-            DriverManager.registerDriver(new Drivers.DriverShim(driverInstance));
+                    DriverManager.registerDriver(new Drivers.DriverShim(driverInstance));
+                    classLoader = loader;
+                }
+            }
+            java.lang.Thread.currentThread().setContextClassLoader(classLoader);
 
             var props = new Properties();
             props.setProperty("user", "");
