@@ -61,9 +61,9 @@ public class BaseModel
                         }
 
                         // Elemento simples: como uma propriedade simples de nome {prop.Name}{i + 1}
-                        if (array[i] != null && !(array[i]!.GetType().IsClass && !array[i]!.GetType().IsSealed))
+                        if (array[i] is { } elemento && !(elemento.GetType().IsClass && !elemento.GetType().IsSealed))
                         {
-                            dict.Add(string.IsNullOrWhiteSpace(prefix) ? $"{prop.ReflectedType!.Name}.{fullPropName}" : fullPropName, array[i]!);
+                            dict.Add(string.IsNullOrWhiteSpace(prefix) ? $"{prop.ReflectedType!.Name}.{fullPropName}" : fullPropName, elemento);
                             continue;
                         }
 
