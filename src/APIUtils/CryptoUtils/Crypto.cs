@@ -23,10 +23,10 @@ public class Crypto
         var blocos = base64.Select((c, i) => i % 4 == 0 ? base64.Substring(i, Math.Min(4, base64.Length - i)) : null)
             .Where(w => w != null).ToArray();
 
-        var blocosSorted = new List<string?>();
-        blocosSorted.AddRange(blocos.Skip(1));
-        blocosSorted.AddRange(blocos.Take(1));
-        var blocosArray = blocosSorted.ToArray();
+        var blocosEmbaralhados = new List<string?>();
+        blocosEmbaralhados.AddRange(blocos.Skip(1));
+        blocosEmbaralhados.AddRange(blocos.Take(1));
+        var blocosArray = blocosEmbaralhados.ToArray();
 
         inicio = DateTime.UtcNow;
         dto = new DateTimeOffset(inicio);
@@ -70,16 +70,16 @@ public class Crypto
 
         // Restaurar a ordem original
         // Obtém todos os blocos sem timestamps
-        string[] blocosOriginal = partes.Skip(1).Take(partes.Length - 2).ToArray();
+        string[] blocosEmbaralhados = partes.Skip(1).Take(partes.Length - 2).ToArray();
         
-        List<string> blocosEmbaralhados = new List<string>();
-        blocosEmbaralhados.AddRange(blocosOriginal.Skip(blocosOriginal.Length-1));
-        blocosEmbaralhados.AddRange(blocosOriginal.Take(blocosOriginal.Length-1));
+        List<string> blocosOriginais = new List<string>();
+        blocosOriginais.AddRange(blocosEmbaralhados.Skip(blocosEmbaralhados.Length-1));
+        blocosOriginais.AddRange(blocosEmbaralhados.Take(blocosEmbaralhados.Length-1));
         
-        var blocosEmbaralhadoArray = blocosEmbaralhados.ToArray();
+        var blocosOriginaisArray = blocosOriginais.ToArray();
         
         // Juntar os blocos
-        string base64 = String.Join("", blocosEmbaralhadoArray);
+        string base64 = String.Join("", blocosOriginaisArray);
 
         // Converter de Base64 para texto original
         return Encoding.UTF8.GetString(Convert.FromBase64String(base64));

@@ -54,14 +54,14 @@ public abstract class RequestLoggerMiddlewareBase
                 request.Body.Position = 0;
             }
 
-            string queryString = string.Join(Environment.NewLine,
+            string headers = string.Join(Environment.NewLine,
                 request.Headers.Select(h => $"{h.Key}: {h.Value}"));
 
             // Response
             context.Response.Body = responseBodyStream;
 
             var finalRequestBody = string.IsNullOrWhiteSpace(requestBody) ? null : requestBody;
-            var requestInfo = new RequestLoggerInfo.Request(context, queryString, requestBody, logger);
+            var requestInfo = new RequestLoggerInfo.Request(context, headers, requestBody, logger);
             OnRequestEntry(requestInfo);
 
             await next(context);

@@ -50,18 +50,18 @@ public class XAuthTokenValidationMiddleware
             tenantsService.LoadTenantByHeader(context.Request.Headers);
 
             var loginRepository = scopedServiceProvider.GetRequiredService<ILoginRepository>();
-            var self = await loginRepository.FindByToken(xAuthToken);
-            if (self == null)
+            var grw = await loginRepository.FindByToken(xAuthToken);
+            if (grw == null)
             {
                 await HandleExceptionAsync(context, HttpStatusCode.Unauthorized, Resource.XAuthTokenInvalid + xAuthToken);
                 return;
             }
-            if (self.GrwStatus != "A") // A = Código do usuário estar Ativado
+            if (grw.GrwStatus != "A") // A = Código do usuário estar Ativado
             {
                 await HandleExceptionAsync(context, HttpStatusCode.Unauthorized, Resource.XAuthTokenExpired + xAuthToken);
                 return;
             }
-            if (self.GrwDthr.Date != DateTime.Today)
+            if (grw.GrwDthr.Date != DateTime.Today)
             {
                 await HandleExceptionAsync(context, HttpStatusCode.Unauthorized, Resource.XAuthTokenExpired + xAuthToken);
                 return;

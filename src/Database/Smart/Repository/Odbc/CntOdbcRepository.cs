@@ -38,9 +38,9 @@ public class CntOdbcRepository :
 
     private Task<int> GenerateNextJdbc(string cntTipo, short cntSerie)
     {
-        var conVaw = new MaxDbJdbcConnectionFactory();
+        var jdbcFactory = new MaxDbJdbcConnectionFactory();
 
-        using (var conn = conVaw.Create())
+        using (var conn = jdbcFactory.Create())
         {
             conn.setAutoCommit(false);
 
@@ -155,10 +155,10 @@ public class CntOdbcRepository :
         {
             cntNum = 1;
 
-            var sqlCriarTabela = $@"INSERT INTO CNT(CNT_TIPO, CNT_SERIE, CNT_NUM) VALUES (?cntTipo?, {cntSerie}, {cntNum})";
+            var sqlInserir = $@"INSERT INTO CNT(CNT_TIPO, CNT_SERIE, CNT_NUM) VALUES (?cntTipo?, {cntSerie}, {cntNum})";
             {
                 using var transacao2 = conexao.BeginTransaction();
-                await conexao.ExecuteAsync(sqlCriarTabela, new { cntTipo }, transaction: transacao2);
+                await conexao.ExecuteAsync(sqlInserir, new { cntTipo }, transaction: transacao2);
                 transacao2.Commit();
             }
         }
