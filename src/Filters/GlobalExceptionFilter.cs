@@ -1,4 +1,5 @@
 using APIUtils.Rest;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
 
@@ -11,7 +12,7 @@ public class GlobalExceptionFilter : IExceptionFilter
         // Cria a resposta padronizada
         var response = new ApiResponse(
             context.HttpContext.Response,
-            500,
+            StatusCodes.Status500InternalServerError,
             Resource.UnexpectedError,
             context.Exception.Message
         );
@@ -19,7 +20,7 @@ public class GlobalExceptionFilter : IExceptionFilter
         // Converte para um retorno adequado
         context.Result = new JsonResult(response)
         {
-            StatusCode = 500
+            StatusCode = StatusCodes.Status500InternalServerError
         };
 
         // Marca que a exceção foi tratada

@@ -1,3 +1,4 @@
+using APIUtils.Constants;
 using APIUtils.Exceptions;
 using Microsoft.AspNetCore.Http;
 using System.Collections.Generic;
@@ -25,7 +26,7 @@ namespace APIUtils.Middleware
             
             if (shouldIncludeToken && !shouldIgnoreToken)
             {
-                if (!context.Request.Headers.TryGetValue("X-AUTH-TOKEN", out var xAuthToken))
+                if (!context.Request.Headers.TryGetValue(RequestParamNames.XAuthToken, out var xAuthToken))
                     throw new XAuthTokenNotProvidedException();
                 if (string.IsNullOrEmpty(xAuthToken))
                     throw new XAuthTokenNotProvidedException();

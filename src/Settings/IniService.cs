@@ -1,3 +1,4 @@
+using APIUtils.Constants;
 using APIUtils.Database.Smart.Repository.Interface;
 using APIUtils.Exceptions;
 
@@ -51,15 +52,12 @@ public class IniService : IIniService
 
     public async Task<bool> FindBoolBySectionAndKey(string section, string key, bool defaultValue)
     {
-        const string trueValue = "S";
-        const string falseValue = "N";
-
-        var raw = await FindBySectionAndKey(section, key, defaultValue ? trueValue : falseValue);
+        var raw = await FindBySectionAndKey(section, key, defaultValue ? BooleanChar.True : BooleanChar.False);
         raw = raw.Trim().ToUpperInvariant();
 
-        if (raw != trueValue && raw != falseValue)
+        if (raw != BooleanChar.True && raw != BooleanChar.False)
             throw new IniParseException<string>(section, key, raw);
 
-        return raw == trueValue;
+        return raw == BooleanChar.True;
     }
 }

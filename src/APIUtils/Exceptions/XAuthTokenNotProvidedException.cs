@@ -1,3 +1,5 @@
+using APIUtils.Constants;
+
 namespace APIUtils.Exceptions;
 
 /// <summary>
@@ -6,5 +8,5 @@ namespace APIUtils.Exceptions;
 public class XAuthTokenNotProvidedException : Exception
 {
     public XAuthTokenNotProvidedException() :
-        base(string.Format(Resource.XAuthTokenNotProvided, "X-AUTH-TOKEN")) { }
+        base(string.Format(Resource.XAuthTokenNotProvided, RequestParamNames.XAuthToken)) { }
 }

@@ -1,3 +1,4 @@
+using APIUtils.Constants;
 using APIUtils.Database.Smart.Model;
 using APIUtils.Database.Smart.Repository.Interface;
 using APIUtils.Settings;
@@ -78,8 +79,8 @@ public abstract class RequestLoggerMiddlewareBase
                 tenantsService.LoadTenantByHeader(request.Headers);
 
                 var iniService = scopedServiceProvider.GetRequiredService<IIniService>();
-                var insereLog = await iniService.FindBySectionAndKey("CADGF", "LOGASOERRO", "N");
-                if (insereLog == "N")
+                var insereLog = await iniService.FindBySectionAndKey("CADGF", "LOGASOERRO", BooleanChar.False);
+                if (insereLog == BooleanChar.False)
                 {
                     var loggerRepository = scopedServiceProvider.GetRequiredService<ILoggerRepository>();
                     Lwl lwl = await loggerRepository.InsertNwaLwl(request.Path, request.Method, finalRequestBody, responseBody);

@@ -1,6 +1,8 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using APIUtils.Constants;
+using APIUtils.Database.Smart.Model;
 using APIUtils.Database.Smart.Repository.Interface;
 using APIUtils.Rest;
 using System.Net;
@@ -42,7 +44,7 @@ public class XAuthTokenValidationMiddleware
 
         if ((shouldCheckPath || PathSegmentsToCheck.Count == 0) && !shouldIgnorePath)
         {
-            var xAuthToken = (string)context.Request.Headers["X-AUTH-TOKEN"];
+            var xAuthToken = (string)context.Request.Headers[RequestParamNames.XAuthToken];
 
             using var scope = _serviceProvider.CreateScope();
             var scopedServiceProvider = scope.ServiceProvider;
@@ -56,7 +58,7 @@ public class XAuthTokenValidationMiddleware
                 await HandleExceptionAsync(context, HttpStatusCode.Unauthorized, Resource.XAuthTokenInvalid + xAuthToken);
                 return;
             }
-            if (grw.GrwStatus != "A") // A = Código do usuário estar Ativado
+            if (grw.GrwStatus != GrwStatus.Active) // A = Código do usuário estar Ativado
             {
                 await HandleExceptionAsync(context, HttpStatusCode.Unauthorized, Resource.XAuthTokenExpired + xAuthToken);
                 return;

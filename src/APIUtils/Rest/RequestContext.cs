@@ -1,4 +1,5 @@
 using System.Net;
+using APIUtils.Constants;
 using Microsoft.AspNetCore.Http;
 
 namespace APIUtils.Rest;
@@ -6,7 +7,7 @@ namespace APIUtils.Rest;
     public class RequestContext {
 
         public RequestContext(IHttpContextAccessor contextAccessor) {
-            XAuthToken = (string) contextAccessor.HttpContext!.Request.Headers["X-AUTH-TOKEN"]!;
+            XAuthToken = (string) contextAccessor.HttpContext!.Request.Headers[RequestParamNames.XAuthToken]!;
             IpAddress  = GetClientIpAddress(contextAccessor.HttpContext)!;
             Integracao = (string) contextAccessor.HttpContext!.Request.Headers["INTEGRACAO"]!;
         }
