@@ -255,7 +255,7 @@ namespace APIUtils.Migrations
         {
             var basePath = GetCaminhoScripts();
 
-            var pasta = Directory.GetDirectories(Path.Combine(basePath))
+            var pasta = Directory.GetDirectories(basePath)
                                             .Select(f => new MigrationDTO
                                             {
                                                 Caminho = f,
@@ -321,7 +321,7 @@ namespace APIUtils.Migrations
             {
                 ApsId = id,
                 ApsNome = _nomeApi,
-                ApsVersao = pasta!.Versao.ToString(),
+                ApsVersao = pasta.Versao.ToString(),
                 ApsExecutado = DateTime.Now
             };
 

@@ -10,8 +10,7 @@ public static class CommonExtensions
 
     public static string Truncate(this string valor, int tamanho)
     {
-        valor = (valor.Length > tamanho) ? valor.Substring(0, tamanho) : valor;
-        return valor;
+        return valor.Length > tamanho ? valor.Substring(0, tamanho) : valor;
     }
 
     public static int CalcularIdade(this DateTime? birthDate)

@@ -44,7 +44,7 @@ public abstract class ApplicationSetupBase(
 {
     private const string AppSettingsFilename = "appsettings.json";
 
-    public Microsoft.AspNetCore.Builder.WebApplication ConfigureAndBuildApplication()
+    public WebApplication ConfigureAndBuildApplication()
     {
         try
         {

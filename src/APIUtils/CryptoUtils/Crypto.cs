@@ -26,14 +26,13 @@ public class Crypto
         var blocosEmbaralhados = new List<string?>();
         blocosEmbaralhados.AddRange(blocos.Skip(1));
         blocosEmbaralhados.AddRange(blocos.Take(1));
-        var blocosArray = blocosEmbaralhados.ToArray();
 
         inicio = DateTime.UtcNow;
         dto = new DateTimeOffset(inicio);
         timestampSeconds = dto.ToUnixTimeSeconds();
         var inputTimestampEnd = Convert.ToBase64String(Encoding.UTF8.GetBytes(timestampSeconds.ToString()));
         
-        string final = $"{inputTimestampInit}{encodedDelimiter}{String.Join(encodedDelimiter, blocosArray)}{encodedDelimiter}{inputTimestampEnd}";
+        string final = $"{inputTimestampInit}{encodedDelimiter}{String.Join(encodedDelimiter, blocosEmbaralhados)}{encodedDelimiter}{inputTimestampEnd}";
 
         return Convert.ToBase64String(Encoding.UTF8.GetBytes(final));
     }
@@ -76,10 +75,8 @@ public class Crypto
         blocosOriginais.AddRange(blocosEmbaralhados.Skip(blocosEmbaralhados.Length-1));
         blocosOriginais.AddRange(blocosEmbaralhados.Take(blocosEmbaralhados.Length-1));
         
-        var blocosOriginaisArray = blocosOriginais.ToArray();
-        
         // Juntar os blocos
-        string base64 = String.Join("", blocosOriginaisArray);
+        string base64 = String.Join("", blocosOriginais);
 
         // Converter de Base64 para texto original
         return Encoding.UTF8.GetString(Convert.FromBase64String(base64));

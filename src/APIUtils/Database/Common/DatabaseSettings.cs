@@ -278,6 +278,6 @@ public class DatabaseSettings
   /// </summary>
   private static SmartIni.SmartIni GetSmartIni()
 	{			
-		return new SmartIni.SmartIni(DatabaseSettings.PathSmartIni);
+		return new SmartIni.SmartIni(PathSmartIni);
 	}
 }

@@ -11,8 +11,8 @@ public class CfgOdbcRepository(TransactionContextOdbc ctx) : ConnectionOdbcRepos
     /// <returns></returns>
     public async Task<bool> Get()
     {
-        var sql = $"SELECT {GetColunasSelect()}\r\n" +
-                    "                    FROM CFG";
+        var sql = $@"SELECT {GetColunasSelect()}
+                    FROM CFG";
 
         var result = await QueryAsync<Cfg>(sql);
 
@@ -25,8 +25,8 @@ public class CfgOdbcRepository(TransactionContextOdbc ctx) : ConnectionOdbcRepos
     /// <returns></returns>
     public async Task<string?> GetCnpj()
     {
-        var sql = $"SELECT {GetColunasSelect()}\r\n" +
-                    "                    FROM CFG";
+        var sql = $@"SELECT {GetColunasSelect()}
+                    FROM CFG";
 
         var result = await QueryFirstOrDefaultAsync<Cfg>(sql);
 
@@ -39,8 +39,8 @@ public class CfgOdbcRepository(TransactionContextOdbc ctx) : ConnectionOdbcRepos
     /// <returns></returns>
     public async Task<string?> GetEmpresa()
     {
-        var sql = $"SELECT {GetColunasSelect()}\r\n" +
-                    "                    FROM CFG";
+        var sql = $@"SELECT {GetColunasSelect()}
+                    FROM CFG";
 
         var result = await QueryFirstOrDefaultAsync<Cfg>(sql);
 

@@ -10,7 +10,7 @@ namespace APIUtils.Database.Smart.Repository.MaxDb
 {
     public class MaxDbJdbcConnectionFactory
     {
-        // 1) load and register the driver once per process
+        // load and register the driver once per process
         private static readonly object DriverLock = new();
         private static URLClassLoader? classLoader;
 
@@ -27,14 +27,14 @@ namespace APIUtils.Database.Smart.Repository.MaxDb
                     var loader = new URLClassLoader(new[] { jarUri });
                     java.lang.Thread.currentThread().setContextClassLoader(loader);
 
-                    // 2) force-load the driver class from that loader
+                    // force-load the driver class from that loader
                     Class driverClass = Class.forName(
                         "com.sap.dbtech.jdbc.DriverSapDB",
                         true,
                         loader
                     );
 
-                    // 3) register it with DriverManager
+                    // register it with DriverManager
                     var driverInstance = (Driver)driverClass
                         .getDeclaredConstructor()
                         .newInstance();
