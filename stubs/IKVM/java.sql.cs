@@ -6,7 +6,10 @@ using java.util.logging;
 
 namespace java.sql;
 
-public class SQLException(string message, Exception? cause = null) : Exception(message, cause);
+public class SQLException(string message, Exception? cause = null, string? sqlState = null) : Exception(message, cause)
+{
+    public string? getSQLState() => sqlState;
+}
 
 public class DriverPropertyInfo(string name, string value)
 {

@@ -114,7 +114,7 @@ internal sealed class ComandoOdbc(OdbcCommand comando) : PreparedStatement
         }
         catch (OdbcException ex)
         {
-            throw new SQLException(ex.Message, ex);
+            throw new SQLException(ex.Message, ex, ex.Errors[0].SQLState);
         }
     }
 

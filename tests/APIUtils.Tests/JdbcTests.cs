@@ -1,5 +1,8 @@
 using System.Reflection;
 using System.Text.Json.Nodes;
+using APIUtils.Database.Smart.Repository.Interface;
+using APIUtils.Tenants.Interface;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace APIUtils.Tests;
 
@@ -29,6 +32,19 @@ public class JdbcTests
             var empresa = await api.Get("/api/exemplo/empresa", "token-jdbc");
             Assert.Equal("EMPRESA EXEMPLO", empresa["resultado"]!.GetValue<string>());
             Assert.Equal(401, (await api.Get("/api/exemplo/empresa", "outro"))["StatusCodigo"]!.GetValue<int>());
+
+            // Chamadas simultâneas para contadores que ainda não existem: números distintos, sem erro
+            ThreadPool.SetMinThreads(8, 8);
+            foreach (var tipo in Enumerable.Range(0, 20).Select(i => "N" + i))
+            {
+                var numeros = await Task.WhenAll(Enumerable.Range(0, 4).Select(_ => Task.Run(async () =>
+                {
+                    using var scope = api.App.Services.CreateScope();
+                    scope.ServiceProvider.GetRequiredService<ITenantsService>().LoadTenantAtual();
+                    return await scope.ServiceProvider.GetRequiredService<ICntRepository>().GenerateNext(tipo, 0);
+                })));
+                Assert.Equal([1, 2, 3, 4], numeros.Order());
+            }
         }
         return Consultas.SelectMany(sql => Banco.Linhas(banco, sql)).ToList();
     }

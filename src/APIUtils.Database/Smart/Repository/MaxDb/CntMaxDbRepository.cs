@@ -50,7 +50,16 @@ public class CntMaxDbRepository : ConnectionMaxDbRepository, ICntMaxDbRepository
                           WHERE CNT_TIPO = ?CntTipo?
                             AND CNT_SERIE = {cntSerie}";
 
-        await conexao.ExecuteAsync(executeSql, param: new { CntTipo = ValorTexto(cntTipo) }, transaction: transacao);
+        try
+        {
+            await conexao.ExecuteAsync(executeSql, param: new { CntTipo = ValorTexto(cntTipo) }, transaction: transacao);
+        }
+        catch (OdbcException ex) when (ex.Errors[0].SQLState is "23000" or "40001")
+        {
+            // Outra chamada criou o mesmo contador ao mesmo tempo: gera de novo sobre a linha que ela criou
+            transacao.Rollback();
+            return await GenerateNext(cntTipo, cntSerie);
+        }
             
         transacao.Commit();
 

@@ -86,6 +86,12 @@ public class CntOdbcRepository :
                     }
                 }
             }
+            catch (SQLException ex) when (ex.getSQLState() is "23000" or "40001")
+            {
+                // Outra chamada criou o mesmo contador ao mesmo tempo: gera de novo sobre a linha que ela criou
+                conn.rollback();
+                return GenerateNextJdbc(cntTipo, cntSerie);
+            }
             catch
             {
                 conn.rollback();
@@ -134,7 +140,16 @@ public class CntOdbcRepository :
             sqlUpdate = $@"UPDATE CNT SET CNT_NUM = {cntNum} WHERE CNT_TIPO = ?cntTipo? AND CNT_SERIE = {cntSerie}";
         }
 
-        await conexao.ExecuteAsync(sqlUpdate, new { cntTipo }, transaction: transacao);
+        try
+        {
+            await conexao.ExecuteAsync(sqlUpdate, new { cntTipo }, transaction: transacao);
+        }
+        catch (OdbcException ex) when (ex.Errors[0].SQLState is "23000" or "40001")
+        {
+            // Outra chamada criou o mesmo contador ao mesmo tempo: gera de novo sobre a linha que ela criou
+            transacao.Rollback();
+            return await GenerateNextOdbc(cntTipo, cntSerie);
+        }
         transacao.Commit();
 
         return cntNum;
@@ -158,7 +173,16 @@ public class CntOdbcRepository :
             var sqlInserir = $@"INSERT INTO CNT(CNT_TIPO, CNT_SERIE, CNT_NUM) VALUES (?cntTipo?, {cntSerie}, {cntNum})";
             {
                 using var transacao2 = conexao.BeginTransaction();
-                await conexao.ExecuteAsync(sqlInserir, new { cntTipo }, transaction: transacao2);
+                try
+                {
+                    await conexao.ExecuteAsync(sqlInserir, new { cntTipo }, transaction: transacao2);
+                }
+                catch (OdbcException ex) when (ex.Errors[0].SQLState is "23000" or "40001")
+                {
+                    // Outra chamada criou o mesmo contador ao mesmo tempo: o UPDATE agora o encontra
+                    transacao2.Rollback();
+                    return await GenerateNextSqlServer(cntTipo, cntSerie);
+                }
                 transacao2.Commit();
             }
         }

@@ -56,6 +56,11 @@ public class CntSqlServerOracleRepository : ICntSqlServerOracleRepository
             resultado = await cmd.ExecuteScalarAsync();
             return Convert.ToInt32(resultado);
         }
+        catch (Microsoft.Data.SqlClient.SqlException ex) when (ex.Number is 2627 or 2601)
+        {
+            // Outra chamada criou o mesmo contador ao mesmo tempo: o UPDATE agora o encontra
+            return await GenerateNextServer(cntTipo, cntSerie);
+        }
         catch (Exception ex)
         {
             throw new Exception(ex.Message);
@@ -117,6 +122,11 @@ public class CntSqlServerOracleRepository : ICntSqlServerOracleRepository
 
             var retorno = (Oracle.ManagedDataAccess.Types.OracleDecimal)outParam.Value!;
             return retorno.ToInt32();
+        }
+        catch (Oracle.ManagedDataAccess.Client.OracleException ex) when (ex.Number == 1)
+        {
+            // Outra chamada criou o mesmo contador ao mesmo tempo (ORA-00001): o UPDATE agora o encontra
+            return await GenerateNextOracle(cntTipo, cntSerie);
         }
         catch (Exception ex)
         {
