@@ -87,8 +87,8 @@ public static class JsonExtensions
         if (e.TryGetProperty(property, out JsonElement element) == false)
             return null;
 
-        if (element.ValueKind == JsonValueKind.Number)
-            return element.GetInt32();
+        if (element.ValueKind == JsonValueKind.Number && element.TryGetInt32(out int numero))
+            return numero;
 
         if (element.ValueKind == JsonValueKind.String && int.TryParse(element.GetString(), out int value))
             return value;
@@ -111,7 +111,9 @@ public static class JsonExtensions
             List<int> values = [];
             foreach (JsonElement item in obj.EnumerateArray())
             {
-                values.Add(item.GetInt32());
+                if (item.ValueKind != JsonValueKind.Number || !item.TryGetInt32(out int numero))
+                    return null;
+                values.Add(numero);
             }
             return values.ToArray();
         }
@@ -148,8 +150,8 @@ public static class JsonExtensions
         if (e.TryGetProperty(property, out JsonElement element) == false)
             return null;
 
-        if (element.ValueKind == JsonValueKind.Number)
-            return element.GetDecimal();
+        if (element.ValueKind == JsonValueKind.Number && element.TryGetDecimal(out decimal numero))
+            return numero;
 
         if (element.ValueKind == JsonValueKind.String && decimal.TryParse(element.GetString(), out decimal value))
             return value;

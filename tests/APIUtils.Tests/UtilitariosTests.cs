@@ -75,7 +75,8 @@ public class UtilitariosTests
     public void JsonExtensions_LeemOuFalhamPorTipo()
     {
         using var json = JsonDocument.Parse("""
-            {"texto":"a","num":7,"numTexto":"8","dec":"1.5","obj":{"x":1},"lista":[1,2],"data":"31/12/2025","dataIso":"2025-12-31T10:00:00"}
+            {"texto":"a","num":7,"numTexto":"8","dec":"1.5","obj":{"x":1},"lista":[1,2],"data":"31/12/2025","dataIso":"2025-12-31T10:00:00",
+             "fracao":1.5,"grande":3000000000,"enorme":1e30,"listaMista":[1,"2",null,1.5]}
             """);
 
         Assert.Equal("a", json.GetStringOrExcept("texto"));
@@ -90,6 +91,8 @@ public class UtilitariosTests
         Assert.Equal((7, 8, (int?)null), (json.GetIntOrNull("num"), json.GetIntOrNull("numTexto"), json.GetIntOrNull("texto")));
         Assert.Equal([1, 2], json.GetIntArrayOrNull("lista")!);
         Assert.Null(json.GetIntArrayOrNull("num"));
+        Assert.Equal(((int?)null, (int?)null, (int[]?)null), (json.GetIntOrNull("fracao"), json.GetIntOrNull("grande"), json.GetIntArrayOrNull("listaMista")));
+        Assert.Null(json.GetDecimalOrNull("enorme"));
         Assert.Equal((7.0, 1.5, (double?)null), (json.GetDoubleOrNull("num"), json.GetDoubleOrNull("dec"), json.GetDoubleOrNull("falta")));
         Assert.Equal((7m, 1.5m), (json.GetDecimalOrNull("num"), json.GetDecimalOrNull("dec")));
         Assert.Equal(new DateTime(2025, 12, 31), json.GetDateTimeOrNull("data"));
