@@ -15,6 +15,8 @@ public class CryptoTests
 
         Assert.NotEqual(texto, cifrado);
         Assert.Equal(texto, Crypto.Decrypt(cifrado));
+        // O último bloco em Base64 de "abc|" é o próprio delimitador codificado
+        Assert.Equal("abc|", Crypto.Decrypt(Crypto.Encrypt("abc|")));
     }
 
     [Fact]

@@ -44,8 +44,12 @@ public class Crypto
 
         encrypted = Encoding.UTF8.GetString(Convert.FromBase64String(encrypted));
 
-        // Dividir o texto descriptografado usando o delimitador codificado
-        string[] partes = encrypted.Split(encodedDelimiter, StringSplitOptions.RemoveEmptyEntries);
+        // Dividir o texto descriptografado usando o delimitador codificado; um bloco igual ao delimitador
+        // codificado fica entre dois delimitadores (três seguidos) e é mantido como bloco
+        string[] partes = encrypted
+            .Replace(encodedDelimiter + encodedDelimiter + encodedDelimiter, encodedDelimiter + Delimiter + encodedDelimiter)
+            .Split(encodedDelimiter, StringSplitOptions.RemoveEmptyEntries)
+            .Select(parte => parte == Delimiter ? encodedDelimiter : parte).ToArray();
 
         if (partes.Length < 3)
         {
