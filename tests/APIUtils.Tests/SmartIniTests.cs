@@ -47,7 +47,8 @@ public class SmartIniTests
         Assert.StartsWith("Data Source=srv;Initial Catalog=SMART;Integrated Security=False;User ID=usr;Password=pwd;",
             sqlServer.GetConnectionString());
 
-        var oracle = new SmartIni(NovoSmartIni([("DBMS", "O10 Oracle10g"), .. login]));
+        var caminhoOracle = NovoSmartIni([("DBMS", "O10 Oracle10g"), .. login]);
+        var oracle = new SmartIni(caminhoOracle);
         Assert.Equal(DatabaseType.Oracle, oracle.DatabaseType);
         Assert.Equal("User ID=usr;Password=pwd;Data source=srv", oracle.GetConnectionString());
 
@@ -58,5 +59,7 @@ public class SmartIniTests
         var invalido = new SmartIni(NovoSmartIni([("DBMS", "XYZ")]));
         Assert.Equal(DatabaseType.Invalid, invalido.DatabaseType);
         Assert.Null(invalido.GetConnectionString());
+        // Cada instância guarda o caminho do seu arquivo
+        Assert.Equal(caminhoOracle, oracle.FilePath);
     }
 }

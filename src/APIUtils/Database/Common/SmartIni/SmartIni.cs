@@ -33,7 +33,7 @@ public class SmartIni
         DefineDataBaseType();
     }
 
-    public static string FilePath { get; private set; }
+    public string FilePath { get; private set; }
     public DatabaseType DatabaseType { get; private set; }
     public string Dbms { get; private set; } = "";
     public string Host { get; private set; } = "";
