@@ -39,5 +39,13 @@ public class RespostasTests
         ], respostas);
         Assert.Equal(500, context.Response.StatusCode);
         Assert.Equal("Conflict", controlador.Todas(ex)[0].StatusDescricao);
+
+        // O IP do cliente: IPv4 (também mapeado em IPv6) e IPv6
+        var ips = new[] { "::ffff:10.1.2.3", "::1" }.Select(ip =>
+        {
+            context.Connection.RemoteIpAddress = IPAddress.Parse(ip);
+            return new RequestContext(new HttpContextAccessor { HttpContext = context }).IpAddress;
+        });
+        Assert.Equal(["10.1.2.3", "::1"], ips);
     }
 }

@@ -21,7 +21,7 @@ namespace APIUtils.Rest;
         private static string? GetClientIpAddress(HttpContext httpContext) {
 
             IPAddress? ip = httpContext.Connection.RemoteIpAddress;
-            if (ip != null) {
+            if (ip != null && ip.IsIPv4MappedToIPv6) {
                 ip = ip.MapToIPv4();
             }
 
