@@ -52,7 +52,7 @@ public abstract class ApplicationSetupBase(
 
             var builder = WebApplication.CreateBuilder(Args);
             SetupWindowsEventLogger(builder.Logging);
-            var serviceProvider = builder.Services.BuildServiceProvider();
+            using var serviceProvider = builder.Services.BuildServiceProvider();
             logger = serviceProvider.GetRequiredService<ILogger<ApplicationSetupBase>>();
             LogInfo(Resource.ApplicationIsStarting);
 
@@ -65,6 +65,7 @@ public abstract class ApplicationSetupBase(
             RegisterCommonDatabaseContexts(builder.Services);
             SetupDocumentationGenerator(builder.Services);
             var application = BuildWebApplication(builder);
+            logger = application.Services.GetRequiredService<ILogger<ApplicationSetupBase>>();
 
             LogInfo(Resource.ApplicationStartedSuccessfully);
             return application;
@@ -72,7 +73,7 @@ public abstract class ApplicationSetupBase(
         catch (Exception ex)
         {
             LogCritical(ex);
-            throw new Exception(ex.Message);
+            throw;
         }
     }
 

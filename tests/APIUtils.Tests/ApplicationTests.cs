@@ -3,6 +3,7 @@ using APIUtils.Database.Common;
 using APIUtils.Database.Smart.Context.SqlServerOracle;
 using APIUtils.Tenants;
 using APIUtils.Tenants.Interface;
+using Example;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -27,6 +28,10 @@ public class ApplicationTests
         var operacao = openApi["paths"]!["/api/exemplo/empresa"]!["get"]!;
         Assert.Equal("Empresa do tenant", operacao["summary"]!.GetValue<string>());
         Assert.Contains("CFG_EMP", operacao["description"]!.GetValue<string>());
+
+        // Uma falha na partida chega ao chamador como ela é
+        var semSettings = Directory.CreateTempSubdirectory("exemplo").FullName;
+        Assert.Throws<FileNotFoundException>(() => new ExemploSetup([$"--contentRoot={semSettings}"]).ConfigureAndBuildApplication());
     }
 
     [Fact]
