@@ -86,7 +86,7 @@ public class CntOdbcRepository :
                     }
                 }
             }
-            catch (SQLException ex) when (ex.getSQLState() is "23000" or "40001")
+            catch (SQLException ex) when (ContadorCriadoAoMesmoTempo(ex.getSQLState()))
             {
                 // Outra chamada criou o mesmo contador ao mesmo tempo: gera de novo sobre a linha que ela criou
                 conn.rollback();
@@ -144,7 +144,7 @@ public class CntOdbcRepository :
         {
             await conexao.ExecuteAsync(sqlUpdate, new { cntTipo }, transaction: transacao);
         }
-        catch (OdbcException ex) when (ex.Errors[0].SQLState is "23000" or "40001")
+        catch (OdbcException ex) when (ContadorCriadoAoMesmoTempo(ex.Errors[0].SQLState))
         {
             // Outra chamada criou o mesmo contador ao mesmo tempo: gera de novo sobre a linha que ela criou
             transacao.Rollback();
@@ -177,7 +177,7 @@ public class CntOdbcRepository :
                 {
                     await conexao.ExecuteAsync(sqlInserir, new { cntTipo }, transaction: transacao2);
                 }
-                catch (OdbcException ex) when (ex.Errors[0].SQLState is "23000" or "40001")
+                catch (OdbcException ex) when (ContadorCriadoAoMesmoTempo(ex.Errors[0].SQLState))
                 {
                     // Outra chamada criou o mesmo contador ao mesmo tempo: o UPDATE agora o encontra
                     transacao2.Rollback();
@@ -189,6 +189,9 @@ public class CntOdbcRepository :
 
         return cntNum.Value;
     }
+
+    // Chave duplicada ou deadlock no INSERT do contador: outra chamada o criou ao mesmo tempo
+    private static bool ContadorCriadoAoMesmoTempo(string? sqlState) => sqlState is "23000" or "40001";
 
     public string GetColunasSelect() =>
         @"CNT.CNT_TIPO AS CntTipo,
